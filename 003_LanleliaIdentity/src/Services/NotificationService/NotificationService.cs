@@ -73,7 +73,7 @@ namespace Lanlelia.Identity.Services.NotificationService
                 var userReceiveEmails = await _context.Users.Where(x => userNumbers.Contains(x.Number)).ToListAsync();
                 var emailMessage = new MimeMessage();
                 emailMessage.From.Add(new MailboxAddress(emailConfig.From, emailConfig.UserName));
-                emailMessage.To.AddRange(userReceiveEmails.Select(e => new MailboxAddress(e.Email)));
+                emailMessage.To.AddRange(userReceiveEmails.Select(e => new MailboxAddress(string.Empty, e.Email)));
                 emailMessage.Subject = subject;
                 emailMessage.Body = new TextPart(TextFormat.Html)
                 {
