@@ -85,6 +85,7 @@ namespace Lanlelia.Tests
         {
             _smtp.Cancel();
             base.Dispose(disposing);
+            Directory.Delete(Folder, true);
         }
     }
 }
