@@ -74,6 +74,17 @@ namespace Lanlelia.Tests
             return vendor;
         }
 
+        public Category AddCategory(string name, params string[] vendorCodes)
+        {
+            var context = Get<BiddingDbContext>();
+            var category = new Category { Name = name };
+            context.Categories.Add(category);
+            context.SaveChanges();
+            context.VendorCategories.AddRange(vendorCodes.Select(x => new VendorCategory { VendorCode = x, CategoryId = category.Id }));
+            context.SaveChanges();
+            return category;
+        }
+
         /// <summary>
         /// The messages the stand-in received that were delivered to this address.
         /// </summary>

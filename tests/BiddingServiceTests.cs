@@ -100,10 +100,7 @@ namespace Lanlelia.Tests
         [Fact]
         public async Task RegisterStoresAPendingVendorWithItsContactsAndKnownCategories()
         {
-            var db = Db;
-            var category = new Category { Name = "Sơn" };
-            db.Categories.Add(category);
-            await db.SaveChangesAsync();
+            var category = _api.AddCategory("Sơn");
             var identity = _api.Get<IBiddingIdentityService>();
             var model = new RegisterVendorModel { Code = "rg1", Password = "mk", Email = "rg1@vendor.example", Address = "Hà Nội", Phone = "0900", LongTextName = "Công ty RG", Categories = new List<int> { category.Id, 9999 } };
 
@@ -170,12 +167,7 @@ namespace Lanlelia.Tests
         {
             _api.AddVendor("bo1");
             _api.AddVendor("bo2", false, "bo2@vendor.example");
-            var db = Db;
-            var category = new Category { Name = "Nhựa" };
-            db.Categories.Add(category);
-            await db.SaveChangesAsync();
-            db.VendorCategories.Add(new VendorCategory { VendorCode = "bo2", CategoryId = category.Id });
-            await db.SaveChangesAsync();
+            _api.AddCategory("Nhựa", "bo2");
             var vendors = _api.Get<IVendorService>();
 
             Assert.Contains("bo1", (await vendors.GetVendors()).Select(x => x.Code));

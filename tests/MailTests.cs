@@ -57,12 +57,9 @@ namespace Lanlelia.Tests
             _api.AddVendor("iv1", true, "iv1@vendor.example");
             _api.AddVendor("iv2", true, "iv2@vendor.example");
             _api.AddVendor("iv3");
+            var category = _api.AddCategory("Điện", "iv1", "iv2");
             var context = _api.Get<BiddingDbContext>();
-            var category = new Category { Name = "Điện" };
-            context.Categories.Add(category);
             context.Materials.Add(new Material { Code = "cap" });
-            await context.SaveChangesAsync();
-            context.VendorCategories.AddRange(new VendorCategory { VendorCode = "iv1", CategoryId = category.Id }, new VendorCategory { VendorCode = "iv2", CategoryId = category.Id });
             await context.SaveChangesAsync();
             CreatePackageModel Model(string code, string material = "cap", int categoryId = 0, string vendor = "iv2") => new CreatePackageModel
             {

@@ -45,17 +45,14 @@ namespace Lanlelia.Tests
         /// </summary>
         private async Task<Item> AddPackage(string code, params string[] vendors)
         {
+            var category = _api.AddCategory("Loại " + code, vendors);
             var context = _api.Get<BiddingDbContext>();
-            var category = new Category { Name = "Loại " + code };
-            context.Categories.Add(category);
             context.Materials.Add(new Material { Code = "m-" + code, Description = "Xi măng", Unit = "tấn", OptionUnit = "bao" });
             context.Packages.Add(new Package { Code = code, Name = "Gói " + code, Begin = DateTime.Now.AddDays(-1), End = DateTime.Now.AddDays(1) });
             var item = new Item { PackageCode = code, MaterialCode = "m-" + code, No = 1, Quantity = 10, OptionQuantity = 200 };
             context.Items.Add(item);
-            await context.SaveChangesAsync();
             context.PackageCategories.Add(new PackageCategory { PackageCode = code, CategoryId = category.Id });
             context.PackageVendors.AddRange(vendors.Select(x => new PackageVendor { PackageCode = code, VendorCode = x }));
-            context.VendorCategories.AddRange(vendors.Select(x => new VendorCategory { VendorCode = x, CategoryId = category.Id }));
             await context.SaveChangesAsync();
             return item;
         }
