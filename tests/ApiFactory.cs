@@ -96,7 +96,8 @@ namespace Lanlelia.Tests
         {
             _smtp.Cancel();
             base.Dispose(disposing);
-            Directory.Delete(Folder, true);
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
         }
     }
 }
