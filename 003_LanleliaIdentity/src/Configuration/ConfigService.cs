@@ -3,11 +3,6 @@ using System.Threading.Tasks;
 
 namespace Lanlelia.Configuration.Services.ConfigService
 {
-    public interface IConfigService<T>
-    {
-        Task<T> GetConfig();
-    }
-
     /// <summary>
     /// Reads the settings section named after T; null where the settings have no such section.
     /// </summary>

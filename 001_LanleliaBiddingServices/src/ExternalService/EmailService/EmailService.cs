@@ -10,11 +10,6 @@ using System.Threading.Tasks;
 
 namespace Lanlelia.ExternalService.EmailService
 {
-    public interface IEmailService
-    {
-        Task SendEmailAsync(EmailConfig config, IEnumerable<string> recipients, string subject, string content, bool hideRecipients = false);
-    }
-
     /// <summary>
     /// Sends an HTML mail over SSL with the account's login. The callers send after their rows are
     /// committed, so a failed send is logged rather than thrown. With hideRecipients the
