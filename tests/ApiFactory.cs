@@ -44,6 +44,7 @@ namespace Lanlelia.Tests
             builder.UseSetting("RootDirConfig:Path", Folder);
             builder.UseSetting("EmailConfig:Port", _smtpPort.ToString());
             builder.UseSetting("BiddingEmailConfig:Port", _smtpPort.ToString());
+            builder.ConfigureServices(services => services.AddFakeLogging());
         }
 
         /// <summary>

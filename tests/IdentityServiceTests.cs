@@ -13,6 +13,8 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Testing;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -91,12 +93,24 @@ namespace Lanlelia.Tests
         }
 
         [Fact]
-        public async Task PushToARegisteredDeviceLogsTheFailedSendWithThePlaceholderKeys()
+        public async Task PushLogsOneFailedSendForEachDeviceOfTheNamedUsersOnly()
         {
-            await _api.Get<IUserService>().AddUser(new User { Number = "pu1" });
-            await _api.Get<IDeviceService>().AddOrUpdateDevice("https://push.example/p1", "key", "auth", "pu1");
+            var users = _api.Get<IUserService>();
+            foreach (var number in new[] { "pu1", "pu2", "pu3" })
+                await users.AddUser(new User { Number = number });
+            var devices = _api.Get<IDeviceService>();
+            await devices.AddOrUpdateDevice("https://push.example/p1", "key", "auth", "pu1");
+            await devices.AddOrUpdateDevice("https://push.example/p2", "key", "auth", "pu1");
+            await devices.AddOrUpdateDevice("https://push.example/p3", "key", "auth", "pu3");
+            var logs = _api.Services.GetRequiredService<FakeLogCollector>();
+            logs.Clear();
 
-            await _api.Get<INotificationService>().PushNotificationAsync(new[] { "pu1" }, "Gói thầu mới", "Nội dung", "/packages/1");
+            await _api.Get<INotificationService>().PushNotificationAsync(new[] { "pu1", "pu2" }, "Gói thầu mới", "Nội dung", "/packages/1");
+
+            var failed = logs.GetSnapshot().Where(x => x.Category == typeof(NotificationService).FullName && x.Message == "Error on send notification").ToArray();
+            Assert.Equal(2, failed.Length);
+            Assert.All(failed, x => Assert.Equal(LogLevel.Error, x.Level));
+            Assert.All(failed, x => Assert.NotNull(x.Exception));
         }
 
         /// <summary>
