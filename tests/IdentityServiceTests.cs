@@ -1,5 +1,6 @@
 using Lanlelia.Identity.Data;
 using Lanlelia.Identity.Data.Models;
+using Lanlelia.Identity.Helper;
 using Lanlelia.Identity.Service.UserService;
 using Lanlelia.Identity.Services;
 using Lanlelia.Identity.Services.DeviceService;
@@ -44,6 +45,7 @@ namespace Lanlelia.Tests
 
             Assert.True(await users.AddUser(new User { Number = "us1", FullName = "Vũ Nhân Viên" }));
             Assert.False(await users.AddUser(new User { Number = "us1" }));
+            Assert.NotEqual(Encryption.Md5Hash(DefaultPassword), _api.Get<IdentityDbContext>().Users.Find("us1").Password);
             Assert.NotNull(await identity.LoginAsync("us1", DefaultPassword));
             Assert.True(await users.LockUser("us1"));
             Assert.Null(await _api.Get<IIdentityService>().LoginAsync("us1", DefaultPassword));
@@ -58,6 +60,7 @@ namespace Lanlelia.Tests
             Assert.True(users.CheckAdmin());
             _api.Request("us1");
             Assert.False(users.CheckAdmin());
+            await _api.Get<IDeviceService>().AddOrUpdateDevice("https://push.example/us1", "key", "auth", "us1");
             Assert.True(await users.DeleteUser("us1"));
             Assert.False(await users.DeleteUser("us1"));
         }

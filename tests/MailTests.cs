@@ -29,7 +29,7 @@ namespace Lanlelia.Tests
             _api = api;
         }
 
-        private static string Token(MimeKit.MimeMessage mail) => Regex.Match(mail.HtmlBody, "https://bidding.test/reset-password/([0-9a-f-]{36})").Groups[1].Value;
+        private static string Token(MimeKit.MimeMessage mail) => Regex.Match(mail.HtmlBody, "https://ebidding.example/reset-password/([0-9a-f-]{36})").Groups[1].Value;
 
         [Fact]
         public async Task VendorResetMailsALinkWhoseTokenSetsANewPasswordOnce()
@@ -91,6 +91,9 @@ namespace Lanlelia.Tests
                 Assert.Equal(message, (await _api.Get<IPackageService>().CreatePackage(model, "u1")).Message);
                 Assert.Null(_api.Get<BiddingDbContext>().Packages.Find(model.Code));
             }
+            // With no request to read after the commit, the stored tender is still reported stored.
+            _api.Get<IHttpContextAccessor>().HttpContext = null;
+            Assert.True((await _api.Get<IPackageService>().CreatePackage(Model("pk5"), "u1")).Success);
         }
 
         [Fact]

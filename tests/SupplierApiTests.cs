@@ -3,6 +3,7 @@ using Lanlelia.Bidding.Data.Models;
 using Lanlelia.Bidding.Services.PackageService;
 using Lanlelia.Bidding.Services.PackageService.Models;
 using Lanlelia.Bidding.Services.VendorService.Models;
+using Lanlelia.Identity.Helper;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using System;
@@ -67,6 +68,7 @@ namespace Lanlelia.Tests
             var response = await client.PostAsync("/api/account/login", Form("code", "l1", "password", "pw-l1"));
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.NotEqual(Encryption.Md5Hash("pw-l1"), _api.Get<BiddingDbContext>().Vendors.Find("l1").Password);
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), x => x.StartsWith(".AspNetCore.Cookies="));
             Assert.Equal("l1", (await response.Content.ReadFromJsonAsync<Bidding.Services.IdentityService.Models.ApplicationUser>()).Code);
             foreach (var (code, password) in new[] { ("l1", "wrong"), ("nobody", "pw-nobody"), ("l2", "pw-l2") })

@@ -36,9 +36,15 @@ namespace Lanlelia.Bidding.Services.IdentityService
             {
                 return null;
             }
-            if (v.Password != Encryption.Md5Hash(password))
+            if (!Encryption.VerifyPassword(password, v.Password))
             {
                 return null;
+            }
+            if (v.Password == Encryption.Md5Hash(password))
+            {
+                // A password stored as MD5 before salted hashes is stored again in the salted form.
+                v.Password = Encryption.HashPassword(password);
+                await _context.SaveChangesAsync();
             }
             return new ApplicationUser { Code = v.Code, FullName = v.LongTextName, LastChanged = v.LastChanged, IsResetPassword = v.IsResetPassword };
         }
@@ -50,11 +56,11 @@ namespace Lanlelia.Bidding.Services.IdentityService
             {
                 return null;
             }
-            if (vendor.Password != Encryption.Md5Hash(oldPassword))
+            if (!Encryption.VerifyPassword(oldPassword, vendor.Password))
             {
                 return null;
             }
-            vendor.Password = Encryption.Md5Hash(newPassword);
+            vendor.Password = Encryption.HashPassword(newPassword);
             vendor.LastChanged = DateTime.Now;
             vendor.IsResetPassword = false;
             _context.Update(vendor);
@@ -93,9 +99,7 @@ namespace Lanlelia.Bidding.Services.IdentityService
 
                 var emailTemplate = await _configSer.GetConfig();
                 var subject = emailTemplate.Subject;
-                var requestHost = _httpContextAccessor.HttpContext.Request.Host;
-                var requestProtocol = _httpContextAccessor.HttpContext.Request.Scheme;
-                var link = $"{requestProtocol}://{requestHost}/reset-password/{token}";
+                var link = $"{emailTemplate.BaseUrl}/reset-password/{token}";
                 var content = GetResetPasswordEmailContent(emailTemplate, vendor.LongTextName, link);
 
                 var toList = await _context.Addresses.Where(x => x.AddressType == (int)RegisterAddressType.Email && x.VendorCode == vendor.Code).ToListAsync();
@@ -115,7 +119,7 @@ namespace Lanlelia.Bidding.Services.IdentityService
             {
                 return false;
             }
-            v.Password = Encryption.Md5Hash(newPassword);
+            v.Password = Encryption.HashPassword(newPassword);
             v.LastChanged = DateTime.Now;
             v.ResetPasswordToken = string.Empty;
             v.ResetPasswordExpiredTime = DateTime.Now;
@@ -144,7 +148,7 @@ namespace Lanlelia.Bidding.Services.IdentityService
                     IsResetPassword = false,
                     LastChanged = DateTime.Now,
                     LongTextName = model.LongTextName,
-                    Password = Encryption.Md5Hash(model.Password),
+                    Password = Encryption.HashPassword(model.Password),
                     ShortTextName = model.ShortTextName
                 };
                 _context.Vendors.Add(vendor);

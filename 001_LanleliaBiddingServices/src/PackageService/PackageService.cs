@@ -246,6 +246,13 @@ namespace Lanlelia.Bidding.Services.PackageService
             }
             catch
             {
+                // After the commit there is nothing to roll back: the tender is stored, and is
+                // reported so even where its invitations failed.
+                if (_context.Database.CurrentTransaction == null)
+                {
+                    result.Success = true;
+                    return result;
+                }
                 result.Success = false;
                 result.Message = "Đã có lỗi xảy ra. Vui lòng thử lại sau!";
                 await transaction.RollbackAsync();

@@ -21,7 +21,7 @@ namespace Lanlelia.Identity.Data
 			   {
 				   Number  = "0",
 				   Email = "it@company.example",
-				   Password = Encryption.Md5Hash("<ADMIN_PASSWORD>"),
+				   Password = Encryption.HashPassword("<ADMIN_PASSWORD>"),
 				   LastChanged = System.DateTime.Now,
 				   CanEdit  = false,
 				   FullName  = "Quản trị viên"

@@ -27,7 +27,7 @@ namespace Lanlelia.Identity.Service.UserService
                 return false;
             }
             user.LastChanged = System.DateTime.Now;
-            user.Password = Encryption.Md5Hash("CHANGE_ME_DEFAULT_PASSWORD");
+            user.Password = Encryption.HashPassword("CHANGE_ME_DEFAULT_PASSWORD");
             _context.Users.Add(user);
             if (await _context.SaveChangesAsync() > 0)
             {
@@ -52,6 +52,8 @@ namespace Lanlelia.Identity.Service.UserService
             {
                 return false;
             }
+            // The user's push devices point at the user, so they go with it.
+            _context.Devices.RemoveRange(_context.Devices.Where(x => x.UserNumber == number));
             _context.Users.Remove(user);
             if (await _context.SaveChangesAsync() > 0)
             {
@@ -95,7 +97,7 @@ namespace Lanlelia.Identity.Service.UserService
             }
 
             var newPassword = "CHANGE_ME_DEFAULT_PASSWORD";
-            user.Password = Encryption.Md5Hash(newPassword);
+            user.Password = Encryption.HashPassword(newPassword);
             user.IsResetPassword = true;
             user.LastChanged = System.DateTime.Now;
             _context.Users.Update(user);

@@ -34,9 +34,16 @@ namespace Lanlelia.Identity.Services.IdentityService
                 return null;
             }
 
-            if (user.Password != Encryption.Md5Hash(password))
+            if (!Encryption.VerifyPassword(password, user.Password))
             {
                 return null;
+            }
+
+            if (user.Password == Encryption.Md5Hash(password))
+            {
+                // A password stored as MD5 before salted hashes is stored again in the salted form.
+                user.Password = Encryption.HashPassword(password);
+                await _context.SaveChangesAsync();
             }
 
             return new ApplicationUser
@@ -57,12 +64,12 @@ namespace Lanlelia.Identity.Services.IdentityService
                 return null;
             }
 
-            if (user.Password != Encryption.Md5Hash(oldPassword))
+            if (!Encryption.VerifyPassword(oldPassword, user.Password))
             {
                 return null;
             }
 
-            user.Password = Encryption.Md5Hash(newPassword);
+            user.Password = Encryption.HashPassword(newPassword);
             user.LastChanged = DateTime.Now;
             user.IsResetPassword = false;
             _context.Update(user);
@@ -120,9 +127,7 @@ namespace Lanlelia.Identity.Services.IdentityService
 
                 var configEmail = await _configSer.GetConfig();
                 var subject = "Thông báo đặt lại mật khẩu";
-                var host = _httpContextAccessor.HttpContext.Request.Host;
-                var scheme = _httpContextAccessor.HttpContext.Request.Scheme;
-                var link = $"{scheme}://{host}/reset-password/{token}";
+                var link = $"{configEmail.BaseUrl}/reset-password/{token}";
                 var content = GetResetPasswordEmailContent(configEmail, user.FullName, link);
                 var receivers = new List<string>
                 {
@@ -140,7 +145,7 @@ namespace Lanlelia.Identity.Services.IdentityService
                 return false;
             }
 
-            user.Password = Encryption.Md5Hash(newPassword);
+            user.Password = Encryption.HashPassword(newPassword);
             user.LastChanged = DateTime.Now;
             user.ResetPasswordToken = string.Empty;
             user.ResetPasswordExpiredTime = DateTime.Now;

@@ -51,7 +51,7 @@ namespace Lanlelia.Identity.Services.NotificationService
                 {
                     PushSubscription pushSubscription = new PushSubscription(device.Endpoint, device.P256dh, device.Auth);
                     VapidDetails vapidDetails = new VapidDetails("mailto:example@example.com", publicKey, privateKey);
-                    var webPushClient = new WebPushClient((HttpClientHandler)null);
+                    using var webPushClient = new WebPushClient((HttpClientHandler)null);
 
                     try
                     {
