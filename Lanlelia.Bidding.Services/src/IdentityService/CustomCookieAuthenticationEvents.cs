@@ -1,6 +1,7 @@
 using Lanlelia.Bidding.Data;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
@@ -36,13 +37,13 @@ namespace Lanlelia.Bidding.Services.IdentityService
 
         public override Task RedirectToAccessDenied(RedirectContext<CookieAuthenticationOptions> context)
         {
-            context.Response.StatusCode = 403;
+            context.Response.StatusCode = StatusCodes.Status403Forbidden;
             return Task.FromResult(0);
         }
 
         public override Task RedirectToLogin(RedirectContext<CookieAuthenticationOptions> context)
         {
-            context.Response.StatusCode = 401;
+            context.Response.StatusCode = StatusCodes.Status401Unauthorized;
             return Task.FromResult(0);
         }
     }

@@ -24,7 +24,7 @@ namespace Lanlelia.Bidding.Services.Middleware
                 // hold exactly that casing.
                 if(context.User.FindFirst("IsResetPassword")?.Value == true.ToString())
                 {
-                    context.Response.StatusCode = 423;
+                    context.Response.StatusCode = StatusCodes.Status423Locked;
                     return;
                 }
             }

@@ -1,5 +1,6 @@
 using Lanlelia.Bidding.Data;
 using Lanlelia.Bidding.Data.Models;
+using Lanlelia.Bidding.Services.IdentityService.Models;
 using Lanlelia.Bidding.Services.PackageService.Models;
 using Lanlelia.Configuration.Services.ConfigService;
 using Lanlelia.Configuration.Services.ConfigService.Models;
@@ -211,9 +212,9 @@ namespace Lanlelia.Bidding.Services.PackageService
                 // tender whose rows are all stored.
                 await transaction.CommitAsync();
 
-                // Only addresses with AddressType 2 of invited vendors are mailed. An invited
-                // vendor without such an address gets no email.
-                var addresses = await _context.Addresses.Where(x => x.AddressType == 2 && model.Vendors.Contains(x.VendorCode)).ToListAsync();
+                // Only the e-mail addresses of invited vendors are mailed. An invited vendor
+                // without one gets no email.
+                var addresses = await _context.Addresses.Where(x => x.AddressType == (int)RegisterAddressType.Email && model.Vendors.Contains(x.VendorCode)).ToListAsync();
 
                 var request = _httpContextAccessor.HttpContext.Request;
 

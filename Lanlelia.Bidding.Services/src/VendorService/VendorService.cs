@@ -1,5 +1,6 @@
 using Lanlelia.Bidding.Data;
 using Lanlelia.Bidding.Data.Models;
+using Lanlelia.Bidding.Services.IdentityService.Models;
 using Lanlelia.Bidding.Services.VendorService.Models;
 using Lanlelia.Configuration.Services.ConfigService;
 using Lanlelia.Configuration.Services.ConfigService.Models;
@@ -44,9 +45,9 @@ namespace Lanlelia.Bidding.Services.VendorService
             // Activation is saved before the e-mail is sent, so a failing send still leaves the
             // vendor approved.
             await _context.SaveChangesAsync();
-            // Only addresses with AddressType 2 are used as recipients; an empty list still
-            // reaches the send call.
-            List<Address> emails = await _context.Addresses.Where(x => x.AddressType == 2 && x.VendorCode == vendor.Code).ToListAsync();
+            // Only the e-mail addresses are used as recipients; an empty list still reaches the
+            // send call.
+            List<Address> emails = await _context.Addresses.Where(x => x.AddressType == (int)RegisterAddressType.Email && x.VendorCode == vendor.Code).ToListAsync();
             string subject = "Thông báo phê duyệt tài khoản";
             string content = @"<p><strong>Chúc mừng tài khoản của bạn đã được phê duyệt. Bạn có thể tham gia các gói thầu của Lanlelia</strong></p>" +
                                "<p>Tài khoản đăng nhập: " + vendor.Code + "</p>" +

@@ -6,6 +6,7 @@ using Lanlelia.Identity.Data.Models;
 using Lanlelia.Identity.Helper;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 
 namespace Lanlelia.Identity.Service.UserService
@@ -38,7 +39,7 @@ namespace Lanlelia.Identity.Service.UserService
 
         public bool CheckAdmin()
         {
-            if(_httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value == "0")
+            if(_httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(x => x.Type == ClaimTypes.Name).Value == "0")
             {
                 return true;
             }

@@ -1,9 +1,11 @@
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
 using Lanlelia.Identity.Data;
 using Lanlelia.Identity.Data.Models;
 using System;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 
 namespace Lanlelia.Identity.Services.IdentityService
@@ -19,7 +21,7 @@ namespace Lanlelia.Identity.Services.IdentityService
         {
             var userPrincipal = context.Principal;
             var lastChanged = userPrincipal.Claims.FirstOrDefault(x => x.Type == "LastChanged").Value;
-            var number = userPrincipal.Claims.FirstOrDefault(x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
+            var number = userPrincipal.Claims.FirstOrDefault(x => x.Type == ClaimTypes.Name).Value;
             var user = _context.Users.FirstOrDefault(x => x.Number == number);
             if (String.IsNullOrEmpty(lastChanged) || user == null || lastChanged != user.LastChanged.ToString())
             {
@@ -29,13 +31,13 @@ namespace Lanlelia.Identity.Services.IdentityService
         }
         public override Task RedirectToAccessDenied(RedirectContext<CookieAuthenticationOptions> context)
         {
-            context.Response.StatusCode = 403;
+            context.Response.StatusCode = StatusCodes.Status403Forbidden;
             return Task.CompletedTask;
         }
 
         public override Task RedirectToLogin(RedirectContext<CookieAuthenticationOptions> context)
         {
-            context.Response.StatusCode = 401;
+            context.Response.StatusCode = StatusCodes.Status401Unauthorized;
             return Task.CompletedTask;
         }
     }
