@@ -11,7 +11,6 @@ using Lanlelia.Identity.Data;
 using Lanlelia.Identity.Services.NotificationService.Models;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using WebPush;
 using System;
@@ -51,7 +50,7 @@ namespace Lanlelia.Identity.Services.NotificationService
                 {
                     PushSubscription pushSubscription = new PushSubscription(device.Endpoint, device.P256dh, device.Auth);
                     VapidDetails vapidDetails = new VapidDetails("mailto:example@example.com", publicKey, privateKey);
-                    using var webPushClient = new WebPushClient((HttpClientHandler)null);
+                    using var webPushClient = new WebPushClient();
 
                     try
                     {
@@ -60,7 +59,7 @@ namespace Lanlelia.Identity.Services.NotificationService
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Error on send notification");
-                    };
+                    }
                 }
             }
         }
