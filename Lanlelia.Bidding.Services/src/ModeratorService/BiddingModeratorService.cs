@@ -48,8 +48,8 @@ namespace Lanlelia.Bidding.Services.ModeratorService
         {
             // Takes the user number from the Name claim; the call throws if the claim is absent,
             // because FirstOrDefault yields null.
-            var user = _httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(x => x.Type == ClaimTypes.Name).Value;
-            return await _context.Moderators.AnyAsync(x => x.UserNumber == user && x.Role == role);
+            var userNumber = _httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(x => x.Type == ClaimTypes.Name).Value;
+            return await _context.Moderators.AnyAsync(x => x.UserNumber == userNumber && x.Role == role);
         }
         /// <summary>
         /// Returns false if the user is unknown or already holds this role, so a pair is never

@@ -113,10 +113,10 @@ namespace Lanlelia.Bidding.Services.PackageService
 
                 var categories = await _context.Categories.ToListAsync();
                 var packageCategories = new List<PackageCategory>();
-                foreach (var categoryModel in model.Categories)
+                foreach (var categoryId in model.Categories)
                 {
                     // Each requested category id must exist, or the tender is rejected.
-                    var category = categories.FirstOrDefault(x => x.Id == categoryModel);
+                    var category = categories.FirstOrDefault(x => x.Id == categoryId);
                     if (category == null)
                     {
                         result.Success = false;
@@ -127,7 +127,7 @@ namespace Lanlelia.Bidding.Services.PackageService
 
                     packageCategories.Add(new PackageCategory
                     {
-                        CategoryId = categoryModel,
+                        CategoryId = categoryId,
                         PackageCode = package.Code
                     });
                 }
@@ -139,10 +139,10 @@ namespace Lanlelia.Bidding.Services.PackageService
                 // listed code.
                 var vendorCategories = await _context.VendorCategories.Where(x => model.Categories.Contains(x.CategoryId)).ToListAsync();
                 var packageVendors = new List<PackageVendor>();
-                foreach (var vendorModel in model.Vendors)
+                foreach (var vendorCode in model.Vendors)
                 {
-                    var vendor = vendorCategories.FirstOrDefault(x => x.VendorCode == vendorModel);
-                    if (vendor == null)
+                    var vendorCategory = vendorCategories.FirstOrDefault(x => x.VendorCode == vendorCode);
+                    if (vendorCategory == null)
                     {
                         result.Success = false;
                         result.Message = "Không tìm thấy nhà cung cấp hợp lệ trên hệ thống!";
@@ -152,7 +152,7 @@ namespace Lanlelia.Bidding.Services.PackageService
 
                     packageVendors.Add(new PackageVendor
                     {
-                        VendorCode = vendor.VendorCode,
+                        VendorCode = vendorCategory.VendorCode,
                         PackageCode = package.Code
                     });
                 }
@@ -277,8 +277,8 @@ namespace Lanlelia.Bidding.Services.PackageService
                 return result;
             }
 
-            var packageVendor = await _context.PackageVendors.AnyAsync(x => x.PackageCode == package.Code && x.VendorCode == vendorCode);
-            if (!packageVendor)
+            var isInvited = await _context.PackageVendors.AnyAsync(x => x.PackageCode == package.Code && x.VendorCode == vendorCode);
+            if (!isInvited)
             {
                 result.Success = false;
                 result.Message = "Nhà cung cấp không trong danh sách mời thầu!";
@@ -467,7 +467,7 @@ namespace Lanlelia.Bidding.Services.PackageService
                 var packageVendors = await _context.PackageVendors.Where(x => x.PackageCode == package.Code).ToListAsync();
                 var vendors = await _context.Vendors.Where(x => packageVendors.Select(v => v.VendorCode).Contains(x.Code)).ToListAsync();
                 // A vendor counts as submitted when any priced item row carries its code.
-                var items2 = await _context.Items.Where(x => x.PackageCode == package.Code && !string.IsNullOrEmpty(x.VendorCode)).ToListAsync();
+                var pricedItems = await _context.Items.Where(x => x.PackageCode == package.Code && !string.IsNullOrEmpty(x.VendorCode)).ToListAsync();
                 foreach (var vendor in vendors)
                 {
                     result.Vendors.Add(new VendorModel
@@ -475,7 +475,7 @@ namespace Lanlelia.Bidding.Services.PackageService
                         Code = vendor.Code,
                         LongTextName = vendor.LongTextName,
                         ShortTextName = vendor.ShortTextName,
-                        Submitted = items2.Any(x => x.VendorCode == vendor.Code)
+                        Submitted = pricedItems.Any(x => x.VendorCode == vendor.Code)
                     });
                 }
             }

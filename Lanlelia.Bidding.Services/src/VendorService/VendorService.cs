@@ -100,17 +100,17 @@ namespace Lanlelia.Bidding.Services.VendorService
         /// </summary>
         public async Task<IEnumerable<VendorModel>> GetVendors(bool isActive = true)
         {
-            List<Vendor> vs = await _context.Vendors.Where(x => x.IsActive == isActive).ToListAsync();
-            List<VendorModel> v = new List<VendorModel>();
-            foreach (var vendor in vs)
+            List<Vendor> vendors = await _context.Vendors.Where(x => x.IsActive == isActive).ToListAsync();
+            List<VendorModel> result = new List<VendorModel>();
+            foreach (var vendor in vendors)
             {
-                v.Add(new VendorModel()
+                result.Add(new VendorModel()
                 {
                     Code = vendor.Code,
                     LongTextName = vendor.LongTextName
                 });
             }
-            return v;
+            return result;
         }
 
         /// <summary>
